@@ -8,7 +8,6 @@ using Dynamo;
 using Dynamo.Graph.Annotations;
 using Dynamo.Graph.Nodes;
 using Dynamo.Graph.Workspaces;
-using Dynamo.Logging;
 using Dynamo.Models;
 using Dynamo.Nodes;
 using DynamoIPC.Core;
