@@ -91,11 +91,17 @@ namespace Dynamo.Graph.Workspaces {
 
         private static bool Compute(NodeModel node, Dictionary<NodeModel, bool> computed) {
             if (!computed.ContainsKey(node)) {
-                computed[node] = node.Inputs.Aggregate(node.IsModified, (any, input) => Compute(input, computed) | any);
-                if (computed[node]) {
+                bool isComputed = node.IsModified;
+                foreach (NodeModel input in node.Inputs) {
+                    isComputed |= Compute(input, computed);
+                }
+
+                if (isComputed) {
                     node.CachedValue = new MirrorData(node.Evaluate());
                     node.IsModified = false;
                 }
+
+                computed[node] = isComputed;
             }
 
             return computed[node];
