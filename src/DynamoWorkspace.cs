@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Autodesk.DesignScript.Geometry;
@@ -65,10 +66,8 @@ namespace DynamoIPC {
                 .Where(x => x.GUID == nodeId)
                 .FirstOrDefault() as DoubleInput;
             if (input != null) {
-                // The value is stored as text, so the string form of the double is what the node
-                // parses; the current culture decides the decimal separator, for example 1.5 may
-                // become "1,5".
-                input.Value = Convert.ToString(value);
+                // The node reads a decimal point, whatever the host's culture.
+                input.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
                 return true;
             }
 

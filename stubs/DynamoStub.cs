@@ -229,7 +229,7 @@ namespace CoreNodeModels.Input {
 
     public class DoubleInput : BasicInteractive<string> {
         public override object Evaluate() {
-            return double.Parse(Value);
+            return double.Parse(Value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
