@@ -37,16 +37,16 @@ namespace DynamoIPC {
             // workspace must be read from CurrentWorkspace straight after this call, before
             // anything else opens a file.
             dynamoModel.OpenFileFromPath(script.FilePath, true);
-            HomeWorkspaceModel dynamoWorkspace = (dynamoModel.CurrentWorkspace as HomeWorkspaceModel);
+            HomeWorkspaceModel workspaceModel = dynamoModel.CurrentWorkspace as HomeWorkspaceModel;
             // Each selection node is tagged with the script id so geometry it receives can be
             // matched to this session.
-            foreach (SelectNode selectNode in dynamoWorkspace.Nodes.OfType<SelectNode>()) {
+            foreach (SelectNode selectNode in workspaceModel.Nodes.OfType<SelectNode>()) {
                 selectNode.SessionId = script.Id;
             }
 
             // The file's write time is captured at load so Equals can later tell whether the file
             // on disk has changed.
-            return new DynamoWorkspace(script.Id, dynamoWorkspace) {
+            return new DynamoWorkspace(script.Id, workspaceModel) {
                 Timestamp = File.GetLastWriteTime(script.FilePath)
             };
         }
